@@ -1,0 +1,6 @@
+namespace evmevo {
+	public enum SDKState
+	{
+		Disabled, Paused, Active
+	}
+}
