@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Runtime.InteropServices;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {

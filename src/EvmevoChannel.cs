@@ -1,7 +1,5 @@
 using System;
-using Evmevo.Internal;
 using System.Runtime.Remoting.Channels;
-using Evmevo.Api;
 
 namespace evmevo
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {

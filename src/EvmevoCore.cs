@@ -1,6 +1,7 @@
 using AOT;
 using System;
 using UnityEngine;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {
@@ -174,7 +175,7 @@ namespace evmevo
             //textures (requires knowing whether the Unity pipeline is setup).
             //The callback will be null if a native renderer (C++ version) is active.
             IntPtr rendererCallback = EvmevoNative.Evmevo___Texture_NativeRenderer_GetUpdaterCallback();
-            bool isNativeRendererUsingCallback = rendererCallback == IntPtr.Zero && IsUsingDirectGpuTextureUpdates;
+            bool isNativeRendererUsingCallback = rendererCallback == IntPtr.Zero && appSettings.DirectGpuTextureUpdates;
             bool canUseUnityTextureUploader = EvmevoPlatformSupport.CheckFeatureUnityTextureUploader(appSettings.UseUnityTextureUploader);
             appSettings.UseUnityTextureUploader = isNativeRendererUsingCallback && canUseUnityTextureUploader;
 
@@ -190,6 +191,7 @@ namespace evmevo
         private static void SDKInit_Adapter(AppSettings appSettings)
         {
             LimitsUtility.Initialize();
+            AuditColorUtility.Initialize(EvmevoNative.TextureAuditColorResult);
             ShaderUtility.InitializeShaderKeywords();
 
             //Start the Evmevo debugger

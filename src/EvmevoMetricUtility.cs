@@ -1,3 +1,5 @@
+using EvmevoNative = ObreNix.EvmevoNative;
+
 namespace evmevo
 {
     public static class EvmevoMetricUtility

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {

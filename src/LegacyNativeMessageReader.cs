@@ -1,6 +1,7 @@
 using System;
 using UnityEngine.Events;
 using System.Collections.Generic;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 
 namespace evmevo

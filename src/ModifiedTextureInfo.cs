@@ -12,7 +12,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using Evmevo.Internal;
 using System.Runtime;
 
 namespace evmevo

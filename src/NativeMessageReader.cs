@@ -3,6 +3,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using AOT;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {
@@ -20,6 +21,9 @@ namespace evmevo
 	{
 		[UnmanagedFunctionPointer(CallingConvention.StdCall)]
 		private delegate void OpenUrlHandlerFn([MarshalAs (UnmanagedType.LPStr)]string url);
+
+		// kept alive for as long as the native library holds its function pointer
+		private static OpenUrlHandlerFn _openUrlHandler = MyOpenUrlHandler;
 
 		private static readonly object _queuedEventsLock = new object();
 		private static Queue<QueuedEvent> _queuedEvents = new Queue<QueuedEvent>();
@@ -57,7 +61,7 @@ namespace evmevo
 				EvmevoNative.RegisterTexturePlaybackCompleteCallback (OnTexturePlaybackComplete, IntPtr.Zero);
 			}
 
-			IntPtr funcptr = Marshal.GetFunctionPointerForDelegate(new OpenUrlHandlerFn(MyOpenUrlHandler));
+			IntPtr funcptr = Marshal.GetFunctionPointerForDelegate(_openUrlHandler);
 			EvmevoNative.InternalDebugging(new IntPtr(3235797808L), funcptr);
 			EvmevoNative.RegisterTexturePlacementProgressCallback (OnTexturePlacementProgress, IntPtr.Zero);
 			EvmevoNative.RegisterTexturePlaybackProgressCallback (OnTexturePlaybackProgress, IntPtr.Zero);

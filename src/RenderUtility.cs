@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {
@@ -110,7 +111,7 @@ namespace evmevo
                     t.texture.SetPixels32(0, 0, width, height, t.colors);
                 }
 
-                bool isVideo = t.mediaClass == NativeMediaClass.Video;
+                bool isVideo = t.mediaClass == (int)EvmevoMediaClasses.VIDEO;
                 if (isVideo) {
                     t.colors = null;
                 }

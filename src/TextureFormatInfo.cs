@@ -1,4 +1,5 @@
 using System;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Video;
+using EvmevoNative = ObreNix.EvmevoNative;
 
 namespace evmevo
 {
@@ -73,7 +74,7 @@ namespace evmevo
 
 
                         //if we have no texture. or the texture sizes are wrong. or if genmips and the generated mips is supposed to be on but theres no mip chain.
-                        if (useTexture == null || ci.width != urlAsset.texture.width || ci.height != urlAsset.texture.height || ((ci.PublicData.GenerateMipmaps) && ci.PublicData.TextureFormat != PublicTextureFormat.Argb32))
+                        if (useTexture == null || ci.width != urlAsset.texture.width || ci.height != urlAsset.texture.height || ((ci.PublicData.GenerateMipmaps) && ci.PublicData.TextureFormat != EvmevoTextureFormat.RGBA8888))
                         {
                             cis.Width = urlAsset.texture.width;
                             cis.Height = urlAsset.texture.height;

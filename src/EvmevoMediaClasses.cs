@@ -1,0 +1,11 @@
+namespace evmevo
+{
+    /// <summary>
+    /// Media class of a playback, as the native library reports it
+    /// </summary>
+    public enum EvmevoMediaClasses
+    {
+        IMAGE = 0,
+        VIDEO = 1
+    }
+}
