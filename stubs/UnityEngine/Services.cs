@@ -19,7 +19,8 @@ namespace UnityEngine
         public static event Action quitting;
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
+        /// <summary>False for a player; a host that plays the game in the editor sets it.</summary>
+        public static bool isEditor { get; set; }
         public static string dataPath { get { return Path.Combine(Environment.CurrentDirectory, "Assets"); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static string persistentDataPath { get { return Path.Combine(Environment.CurrentDirectory, "PersistentData"); } }

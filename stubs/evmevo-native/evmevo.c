@@ -438,8 +438,8 @@ static unsigned char *decode_png(const char *path, int *width, int *height)
     if (!png_image_begin_read_from_file(&image, path)) return NULL;
     image.format = PNG_FORMAT_RGBA;
     unsigned char *pixels = malloc(PNG_IMAGE_SIZE(image));
-    int stride = PNG_IMAGE_ROW_STRIDE(image);
-    if (!png_image_finish_read(&image, NULL, pixels + (image.height - 1) * stride, -stride, NULL)) {
+    /* a negative stride puts the bottom row first */
+    if (!png_image_finish_read(&image, NULL, pixels, -(png_int_32)PNG_IMAGE_ROW_STRIDE(image), NULL)) {
         free(pixels);
         return NULL;
     }

@@ -47,6 +47,7 @@ namespace Evmevo.Tests
             EvmevoJsonUtility.SetCustomJsonDeserializer(null);
             EvmevoCamera.ResetManualCamera();
             typeof(LimitsUtility).GetField("limitsInfo", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(AppSettingsSORuntimeManager).GetField("_appSettingsSO", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         protected void StopCollectingLog() { EvmevoDebug.RemoveLoggerCallback(OnLog); }
