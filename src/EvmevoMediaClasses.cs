@@ -3,7 +3,7 @@ namespace evmevo
     /// <summary>
     /// Media class of a playback, as the native library reports it
     /// </summary>
-    public enum EvmevoMediaClasses
+    internal enum EvmevoMediaClasses
     {
         IMAGE = 0,
         VIDEO = 1

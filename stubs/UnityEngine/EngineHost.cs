@@ -67,7 +67,7 @@ namespace UnityEngine
 
         internal static IEnumerable<T> Active<T>()
         {
-            return GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
+            return GameObject.all.SelectMany(g => g.components.OfType<T>()).ToList();
         }
 
         private static List<MonoBehaviour> Behaviours()

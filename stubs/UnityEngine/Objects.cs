@@ -55,11 +55,11 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        private bool _active = true;
 
         public string tag = "Untagged";
         public Transform transform { get; private set; }
-        public bool activeInHierarchy { get { return _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        /// <summary>Game objects are never deactivated here.</summary>
+        public bool activeInHierarchy { get { return true; } }
 
         public GameObject(string name)
         {
@@ -67,8 +67,6 @@ namespace UnityEngine
             transform = AddComponent<Transform>();
             all.Add(this);
         }
-
-        public void SetActive(bool value) { _active = value; }
 
         public static GameObject Find(string name) { return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy); }
 

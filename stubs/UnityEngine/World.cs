@@ -89,10 +89,9 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public Vector2 offset;
         public Vector2 size = Vector2.one;
 
-        public Bounds bounds { get { return Collider.WorldBounds(transform, offset, new Vector3(size.x, size.y, 0)); } }
+        public Bounds bounds { get { return Collider.WorldBounds(transform, Vector3.zero, new Vector3(size.x, size.y, 0)); } }
     }
 
     public struct RaycastHit

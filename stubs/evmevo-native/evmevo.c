@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native Evmevo library (the ad service and renderer), not the library itself.
  * It keeps what the SDK hands it, logs each call that changes its state at Debug level and answers
- * plainly: no campaigns (every channel is empty until it plays a file), no GPU renderer, no decoder
+ * plainly: no campaigns (every new channel is reported empty), no GPU renderer, no decoder
  * but libpng. Metrics stay in memory; hashed metrics keep libcrypto's hex digest. Messages leave
  * through the callbacks the SDK registered, as JSON {"type","subtype","data"}, or are queued for
  * GetMessages when only the message-event callback was registered (the SDK's simple run loop).

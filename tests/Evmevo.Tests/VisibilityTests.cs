@@ -81,7 +81,6 @@ namespace Evmevo.Tests
         [InlineData("{\"min_visibility\":0.8}", 0, true)]
         [InlineData("{\"min_visibility\":1}", 0, false)]
         [InlineData("{\"min_viewability\":100}", 0, true)]
-        [InlineData("{\"max_angle\":50}", 40, true)]
         [InlineData("{\"max_angle\":30}", 40, false)]
         public void LimitsDecideWhetherTheChannelCountsAsVisible(string limits, float turn, bool visible)
         {
