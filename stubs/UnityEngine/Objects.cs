@@ -68,7 +68,7 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        public static GameObject Find(string name) { return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy); }
+        public static GameObject Find(string name) { return all.FirstOrDefault(g => g.name == name); }
 
         /// <summary>Adds the component; a MonoBehaviour gets Awake at once, as in Unity.</summary>
         public T AddComponent<T>() where T : Component
@@ -82,7 +82,7 @@ namespace UnityEngine
                 transform = component as Transform;
             }
             components.Add(component);
-            if (component is MonoBehaviour && activeInHierarchy)
+            if (component is MonoBehaviour)
             {
                 EngineHost.SendMessage(component as MonoBehaviour, "Awake");
             }
