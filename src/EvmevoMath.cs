@@ -292,14 +292,14 @@ namespace evmevo
 		/// <param name="meshVertices">Mesh vertices.</param>
 		public static Vector3[] GetMeshBoundingBox(Vector3[] meshVertices)
 		{
-			float minX = 0;
-			float maxX = 0;
+			float minX = float.MaxValue;
+			float maxX = float.MinValue;
 			
-			float minY = 0;
-			float maxY = 0;
+			float minY = float.MaxValue;
+			float maxY = float.MinValue;
 			
-			float minZ = 0;
-			float maxZ = 0;
+			float minZ = float.MaxValue;
+			float maxZ = float.MinValue;
 			
 			foreach (var vertex in meshVertices)
 			{

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -24,6 +25,7 @@ namespace evmevo
         private double _visibility = 0.0;
         private double _viewability = 0.0;
         private double _angle = 180.0;
+        private bool _meetsLimits = false;
 
         private bool HasLogoPlacements { get { return LogoPlacements != null && LogoPlacements.Length > 0; } }
 
@@ -31,10 +33,41 @@ namespace evmevo
 
         void Start()
         {
-            EvmevoChannel channel = Channel.ChannelData;
             _renderer = GetComponent<Renderer>();
             _mesh = GetComponent<MeshFilter>().mesh;
             _originalLossyScale = transform.lossyScale;
+            Update();
+        }
+
+        //The channel is created at the first frame at which the SDK runs, whenever the game starts it
+        void Update()
+        {
+            if (_channelInfo == null && EvmevoCore.State != SDKState.Disabled)
+            {
+                CreateChannel();
+            }
+        }
+
+        void OnAudioFilterRead(float[] data, int channels)
+        {
+            if (_channelInfo != null)
+            {
+                AudioManager.FillAudioBuffers(data, channels, _channelInfo);
+            }
+        }
+
+        void OnDestroy()
+        {
+            Release();
+        }
+
+        #endregion
+
+        #region Channel hooks
+
+        private void CreateChannel()
+        {
+            EvmevoChannel channel = Channel.ChannelData;
 
             //Logo placements read the raw buffer as Color32
             if (channel.TextureFormat == EvmevoTextureFormat.AUTOMATIC)
@@ -73,43 +106,35 @@ namespace evmevo
             OnChannelInitialized(channelInfo);
         }
 
-        void OnAudioFilterRead(float[] data, int channels)
-        {
-            if (_channelInfo != null)
-            {
-                AudioManager.FillAudioBuffers(data, channels, _channelInfo);
-            }
-        }
-
-        void OnDestroy()
-        {
-            Release();
-        }
-
-        #endregion
-
-        #region Channel hooks
-
         /// <summary>
-        /// Sets the hooks that ChannelManager and ChannelEventManager invoke on the channel.
+        /// Adds this object's hooks to those that ChannelManager and ChannelEventManager invoke on
+        /// the channel: every object on the channel shows its media and is measured.
         /// </summary>
         private void OnChannelInitialized(EvmevoChannelInfo channelInfo)
         {
             _channelInfo = channelInfo;
-            channelInfo.ApplyMaterialWithTexture = ApplyMaterialWithTexture;
-            channelInfo.UpdateWithNextChannelInfo = UpdateWithNextChannelInfo;
-            channelInfo.ApplyShrinkToFit = ApplyShrinkToFit;
-            channelInfo.OnChannelEmpty = () => Fallback.PlayFallbackIfNeeded(channelInfo);
-            channelInfo.UpdateVisibilityStats = UpdateVisibilityStats;
-            channelInfo.SetVisibilityStats = SetVisibilityStats;
-            channelInfo.ResetVisibilityStats = ResetVisibilityStats;
-            channelInfo.OnCoreDisable = Release;
+            channelInfo.ApplyMaterialWithTexture += ApplyMaterialWithTexture;
+            channelInfo.UpdateWithNextChannelInfo += UpdateWithNextChannelInfo;
+            channelInfo.ApplyShrinkToFit += ApplyShrinkToFit;
+            channelInfo.OnChannelEmpty += PlayFallback;
+            channelInfo.UpdateVisibilityStats += UpdateVisibilityStats;
+            channelInfo.SetVisibilityStats += SetVisibilityStats;
+            channelInfo.ResetVisibilityStats += ResetVisibilityStats;
+            channelInfo.OnCoreDisable += Release;
         }
 
         private void Release()
         {
             if (_channelInfo != null)
             {
+                _channelInfo.ApplyMaterialWithTexture -= ApplyMaterialWithTexture;
+                _channelInfo.UpdateWithNextChannelInfo -= UpdateWithNextChannelInfo;
+                _channelInfo.ApplyShrinkToFit -= ApplyShrinkToFit;
+                _channelInfo.OnChannelEmpty -= PlayFallback;
+                _channelInfo.UpdateVisibilityStats -= UpdateVisibilityStats;
+                _channelInfo.SetVisibilityStats -= SetVisibilityStats;
+                _channelInfo.ResetVisibilityStats -= ResetVisibilityStats;
+                _channelInfo.OnCoreDisable -= Release;
                 if (HasLogoPlacements)
                 {
                     ModifiedTextureInfo.Release(_channelInfo.PublicData.ChannelName);
@@ -119,12 +144,18 @@ namespace evmevo
             }
         }
 
-        //With logo placements, their texture stays on the material
+        private void PlayFallback()
+        {
+            Fallback.PlayFallbackIfNeeded(_channelInfo);
+        }
+
+        //With logo placements, their texture stays on the material; media that the engine loads gets its shader info with its texture
         private void ApplyMaterialWithTexture()
         {
             if (!_channelInfo.isLogo)
             {
                 _renderer.material.mainTexture = _channelInfo.activeTexture;
+                UpdateWithNextChannelInfo(_channelInfo.channelInfoSetup);
             }
         }
 
@@ -182,7 +213,7 @@ namespace evmevo
         /// <summary>
         /// Measures the object at a visibility tick: the share of the screen it covers, its angle
         /// to the camera and the share of its surface that is seen. visibilityCount counts the
-        /// consecutive ticks that meet the limits.
+        /// consecutive ticks at which one of the channel's objects meets the limits.
         /// </summary>
         private void UpdateVisibilityStats()
         {
@@ -204,11 +235,18 @@ namespace evmevo
                 _viewability = MeasureViewability(camera, corners) * 100.0;
             }
 
-            bool meetsLimits = _visibility > 0.0 && _viewability > 0.0
+            _meetsLimits = _visibility > 0.0 && _viewability > 0.0
                 && _visibility >= LimitsUtility.GetMinVisibility()
                 && _viewability >= LimitsUtility.GetMinViewability()
                 && _angle <= LimitsUtility.GetMaxAngle();
-            _channelInfo.visibilityCount = meetsLimits ? _channelInfo.visibilityCount + 1 : 0;
+
+            //The last of the channel's objects to be measured counts the tick
+            Delegate[] measured = _channelInfo.UpdateVisibilityStats.GetInvocationList();
+            if (ReferenceEquals(measured[measured.Length - 1].Target, this))
+            {
+                bool meetsLimits = measured.Any(m => ((EvmevoTextureManager)m.Target)._meetsLimits);
+                _channelInfo.visibilityCount = meetsLimits ? _channelInfo.visibilityCount + 1 : 0;
+            }
         }
 
         /// <summary>
@@ -251,11 +289,12 @@ namespace evmevo
             return (double)seenPoints / points.Length;
         }
 
+        //The channel reports the best of its objects' measures
         private void SetVisibilityStats()
         {
-            _channelInfo.Visibility = _visibility;
-            _channelInfo.Viewability = _viewability;
-            _channelInfo.Angle = _angle;
+            _channelInfo.Visibility = Math.Max(_channelInfo.Visibility, _visibility);
+            _channelInfo.Viewability = Math.Max(_channelInfo.Viewability, _viewability);
+            _channelInfo.Angle = Math.Min(_channelInfo.Angle, _angle);
         }
 
         private void ResetVisibilityStats()

@@ -66,6 +66,7 @@ namespace evmevo
                 try
                 {
                     string decodedUri = DecodeURL(uri);
+                    index = decodedUri.IndexOf('?');
                     string baseUri = decodedUri.Substring(0, index);
                     string[] arguments = decodedUri.Substring(index + 1).Split('&');
 

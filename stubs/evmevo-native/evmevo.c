@@ -2,7 +2,8 @@
  * Stand-in for the native Evmevo library (the ad service and renderer), not the library itself.
  * It keeps what the SDK hands it, logs each call that changes its state at Debug level and answers
  * plainly: no campaigns (every new channel is reported empty), no GPU renderer, no decoder
- * but libpng. Metrics stay in memory; hashed metrics keep libcrypto's hex digest. Messages leave
+ * but libpng, no texture format but RGBA8888 (as DoesSupportRenderFormat answers). Metrics stay
+ * in memory; hashed metrics keep libcrypto's hex digest. Messages leave
  * through the callbacks the SDK registered, as JSON {"type","subtype","data"}, or are queued for
  * GetMessages when only the message-event callback was registered (the SDK's simple run loop).
  * EvmevoStandIn_PostMessage and EvmevoStandIn_OpenUri let tests play the ad service's part.
@@ -37,7 +38,7 @@ enum { OP_SET, OP_ADD, OP_SUB, OP_AVG, OP_STR, OP_DATE };
 #define NAME_SIZE 128
 
 struct channel {
-    int id, users, token, width, height, delivered, reports_in_view, impressed;
+    int id, users, token, width, height, delivered, reports_in_view, impressed, format;
     char name[NAME_SIZE];
     unsigned char *pixels;
     void *texture;
@@ -68,6 +69,8 @@ static int metric_count;
 static struct hook hooks[MAX_ITEMS];
 static int hook_count;
 static int last_channel_id, last_token;
+/* EvmevoTextureFormat's values, in order */
+static const char *const format_names[] = { "RGBA8888", "DXT1", "RGB565", "ETC1", "PVRTC1", "ETC2_RGB", "ASTC" };
 
 /* ---- messages and logs ---- */
 
@@ -393,7 +396,8 @@ static struct channel *find_channel(int id)
     return NULL;
 }
 
-/* One id per channel name, counted; a new channel is reported empty (there are no campaigns). */
+/* One id per channel name, counted; a new channel is reported empty (there are no campaigns).
+ * A channel in a format other than RGBA8888 gets no pixels and no render id. */
 int TextureCreateInstance(const char *name, const char *tags, float aspect_ratio, int allows_images, int allows_videos,
                           int allows_interactive, int static_content, int forced_width, int forced_height, int texture_format)
 {
@@ -411,6 +415,11 @@ int TextureCreateInstance(const char *name, const char *tags, float aspect_ratio
     if (!free_slot) return 0;
     free_slot->id = ++last_channel_id;
     free_slot->users = 1;
+    free_slot->format = texture_format;
+    if (texture_format != 0) {
+        log_message(LOG_ERROR, "Channel %s: texture format %s is not served, only RGBA8888", name,
+                    texture_format > 0 && texture_format < 7 ? format_names[texture_format] : "unknown");
+    }
     snprintf(free_slot->name, NAME_SIZE, "%s", name);
     char *data = format("%d", free_slot->id);
     post("placement", "empty", data);
@@ -492,7 +501,7 @@ void TexturePlayFile(int id, const char *path_with_tags, int loop, int is_fallba
 int TextureUpdateData(int id, void *buffer, int width, int height)
 {
     struct channel *channel = find_channel(id);
-    if (!channel || !channel->pixels || channel->delivered || channel->width != width || channel->height != height) return 0;
+    if (!channel || !channel->pixels || channel->format || channel->delivered || channel->width != width || channel->height != height) return 0;
     memcpy(buffer, channel->pixels, (size_t)width * height * 4);
     channel->delivered = 1;
     return 1;
@@ -520,6 +529,7 @@ void TextureSetVisibilityScore(int id, float visibility, float viewability, floa
 
 void TextureFillAudioBuffers(int id, float *buffer, int samples, int sample_rate, int channel_count)
 {
+    log_message(LOG_DEBUG, "TextureFillAudioBuffers id=%d samples=%d sampleRate=%d channels=%d", id, samples, sample_rate, channel_count);
     memset(buffer, 0, sizeof(float) * samples * channel_count);
 }
 
@@ -575,7 +585,7 @@ int EvmevoTestUnityIosMetalTextureSizeBug(void *texture, int width, int height) 
 int TextureNativeRendererGetRenderID(int id, void *texture, int width, int height, void *tiling, int tiling_size)
 {
     struct channel *channel = find_channel(id);
-    if (!callbacks.custom_texture.fn || !channel || !channel->pixels || channel->width != width || channel->height != height) return 0;
+    if (!callbacks.custom_texture.fn || !channel || !channel->pixels || channel->format || channel->width != width || channel->height != height) return 0;
     channel->texture = texture;
     return id;
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Evmevo.Tests
 {
-    public class AppStartTests : SdkTest
+    public class AppStartTests : ChannelTest
     {
         private static readonly string AssetPath = Path.Combine(Application.dataPath, "Resources", "EvmevoAppSettings.json");
 
@@ -56,13 +56,18 @@ namespace Evmevo.Tests
         [Fact]
         public void InitSdkOnAppStartFalseWaitsForTheGame()
         {
-            Asset("\"InitSDKOnAppStart\":false,\"Linux\":{\"AppKey\":\"linux-key\"}");
+            Asset("\"InitSDKOnAppStart\":false,\"Linux\":{\"AppKey\":\"linux-key\",\"DirectGpuTextureUpdates\":false}");
+            WriteImage("ad.png", 4, 2);
+            GameObject quad = null;
 
-            EngineHost.Start(null);
+            EngineHost.Start(() => quad = Quad(AdChannel(), Vector3.one));
+            Frames(2);
             Assert.Equal(SDKState.Disabled, EvmevoCore.State);
 
             AppSettingsSORuntimeManager.InitSDKWithPlatformSettings();
             Assert.Equal(SDKState.Active, EvmevoCore.State);
+            Frames(10);
+            Assert.Equal(4, MaterialTexture(quad).width);
         }
 
         [Theory]

@@ -31,6 +31,22 @@ namespace Evmevo.Tests
         }
 
         [Fact]
+        public void UnservedTextureFormatIsLoggedAndTheGameGoesOn()
+        {
+            WriteImage("ad.png", 4, 2);
+            EvmevoCore.Initialize(Settings());
+            EvmevoChannel channel = AdChannel();
+            channel.TextureFormat = EvmevoTextureFormat.RGB565;
+            GameObject quad = Quad(channel, Vector3.one);
+
+            Frames(10);
+
+            Assert.True(Logged("Error: Channel billboard: texture format RGB565 is not served, only RGBA8888"));
+            Assert.Null(MaterialTexture(quad));
+            Assert.Equal(SDKState.Active, EvmevoCore.State);
+        }
+
+        [Fact]
         public void FallbackTimeoutPlaysTheFallback()
         {
             WriteImage("ad.png", 4, 2);
@@ -82,6 +98,31 @@ namespace Evmevo.Tests
             Quad(AdChannel(), Vector3.one);
             Frames();
             Assert.NotEqual(-1, ChannelId());
+            EvmevoCore.Uninitialize();
+            Assert.Equal(-1, ChannelId());
+        }
+
+        [Fact]
+        public void EveryObjectOnAChannelShowsTheMediaAndIsMeasuredUntilItIsReleased()
+        {
+            WriteImage("ad.png", 4, 2);
+            EvmevoCore.Initialize(Settings());
+            GameObject first = Quad(AdChannel(), Vector3.one);
+            GameObject second = Quad(AdChannel(), Vector3.one);
+            second.transform.rotation = Quaternion.Euler(0, 180, 0);
+            Frames(10);
+            Assert.Equal(4, MaterialTexture(first).width);
+            Assert.Equal(4, MaterialTexture(second).width);
+            Assert.Equal(100f, LastReport()[1]);
+            Assert.True(ChannelManager.IsChannelVisible(ChannelId()));
+
+            UnityEngine.Object.Destroy(second);
+            Log.Clear();
+            Frames(10);
+            Assert.Equal(100f, LastReport()[1]);
+
+            Quad(AdChannel(), Vector3.one);
+            Frames();
             EvmevoCore.Uninitialize();
             Assert.Equal(-1, ChannelId());
         }
@@ -144,9 +185,9 @@ namespace Evmevo.Tests
 
             Assert.Equal(1f, quad.GetComponent<AudioSource>().spatialBlend);
             Assert.Equal(AudioSettings.outputSampleRate, ChannelInfo().AudioSampleRate);
-            float[] data = { 1, 1, 1, 1 };
-            EngineHost.FilterAudio(data, 2);
-            Assert.Equal(new float[4], data);
+            EngineHost.FilterAudio(new float[4], 2);
+            Frames();
+            Assert.True(Logged("TextureFillAudioBuffers id=" + ChannelId() + " samples=2 sampleRate=" + AudioSettings.outputSampleRate + " channels=2"));
         }
     }
 }

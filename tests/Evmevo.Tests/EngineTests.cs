@@ -74,24 +74,6 @@ namespace Evmevo.Tests
         }
 
         [Fact]
-        public void CustomRaycastingReplacesTheEngines()
-        {
-            EvmevoCore.Initialize(Settings());
-            var asked = new List<Vector2>();
-            EvmevoPhysicsUtility.SetCustomRaycasting((GameObject target, LayerMask mask, List<GameObject> interfering, Camera camera, Vector2 point, out Vector3 closest) =>
-            {
-                asked.Add(point);
-                closest = Vector3.zero;
-                return true;
-            });
-
-            Vector3 hit;
-            Assert.True(EvmevoPhysicsUtility.CheckRaycast(new GameObject("Ad"), ~0, new List<GameObject>(), null, new Vector2(1, 2), out hit));
-            Assert.Equal(new[] { new Vector2(1, 2) }, asked);
-            Assert.True(EvmevoPhysicsUtility.IsUsingCustomPhysics);
-        }
-
-        [Fact]
         public void CanvasRectsAreRegisteredOnceAndBlockPoints()
         {
             RectTransform banner = new GameObject("Banner").AddComponent<RectTransform>();

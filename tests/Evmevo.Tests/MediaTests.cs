@@ -61,7 +61,10 @@ namespace Evmevo.Tests
             Assert.Equal(Path.Combine(Application.streamingAssetsPath, "ad.mp4"), player.url);
             Assert.True(player.isPlaying);
             Assert.Equal(!audio, player.GetDirectAudioMute(0));
-            Assert.True(Logged("SetVideoPlayProgress channel=" + ChannelId()));
+            player.time = 2;
+            player.length = 8;
+            Frames(2);
+            Assert.True(Logged("SetVideoPlayProgress channel=" + ChannelId() + " position=2 duration=8"));
         }
 
         [Theory]
@@ -83,11 +86,15 @@ namespace Evmevo.Tests
             Assert.Equal(new Vector2(offsetX, offsetY), material.mainTextureOffset);
         }
 
-        [Fact]
-        public void EvmevoShaderGetsTheMediaInfo()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EvmevoShaderGetsTheMediaInfo(bool unityImageLoader)
         {
             WriteImage("ad.png", 4, 2);
-            EvmevoCore.Initialize(Settings());
+            AppSettings settings = Settings();
+            settings.UseUnityImageLoader = unityImageLoader;
+            EvmevoCore.Initialize(settings);
             GameObject quad = Quad(AdChannel(), Vector3.one);
             Material material = quad.GetComponent<Renderer>().material;
             material.SetInt("_ShouldSwitchRB", 1);

@@ -16,10 +16,10 @@ namespace Evmevo.Tests
             UriSchemaCallbackManager.RegisterHook("game", data => received.Add(data));
             UriSchemaCallbackManager.RegisterHook("game", data => { });
 
-            EvmevoStandIn_OpenUri("game://reward?item=sword%20of%20fire&count=2&vip");
+            EvmevoStandIn_OpenUri("game://chest%20room?item=sword%20of%20fire&count=2&vip");
 
             UriHookData hook = Assert.Single(received);
-            Assert.Equal("game://reward", hook.BaseUri);
+            Assert.Equal("game://chest room", hook.BaseUri);
             Assert.Equal(new Dictionary<string, string> { { "item", "sword of fire" }, { "count", "2" }, { "vip", "" } }, hook.Arguments);
             Assert.True(Logged("Warning: Schema \"game\" already exists. Callback will not be added."));
         }

@@ -27,6 +27,7 @@ namespace Evmevo.Tests
         [InlineData("canvas rect over it", OnScreen, 0, 0)]
         [InlineData("collider in front of its centre", OnScreen, 50, 0)]
         [InlineData("custom raycasting sees the left half", OnScreen, 50, 0)]
+        [InlineData("mesh beside its pivot", OnScreen, 100, 0)]
         public void VisibilityIsMeasuredAndReported(string scene, float visibility, float viewability, float angle)
         {
             GameObject ad = StartAd();
@@ -52,6 +53,10 @@ namespace Evmevo.Tests
                     GameObject box = new GameObject("Crate");
                     box.transform.position = new Vector3(0, 0, -5);
                     box.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+                    break;
+                case "mesh beside its pivot":
+                    ad.GetComponent<MeshFilter>().mesh.vertices = new[] { new Vector3(0.5f, -0.5f, 0), new Vector3(1.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(1.5f, 0.5f, 0) };
+                    ad.GetComponent<BoxCollider>().center = new Vector3(1, 0, 0);
                     break;
                 case "custom raycasting sees the left half":
                     EvmevoPhysicsUtility.SetCustomRaycasting((GameObject target, LayerMask mask, List<GameObject> interfering, Camera camera, Vector2 point, out Vector3 closest) =>
