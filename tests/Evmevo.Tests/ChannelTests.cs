@@ -109,8 +109,9 @@ namespace Evmevo.Tests
             EvmevoCore.Initialize(Settings());
             GameObject first = Quad(AdChannel(), Vector3.one);
             GameObject second = Quad(AdChannel(), Vector3.one);
+            second.transform.position = new Vector3(2, 0, 0);
             second.transform.rotation = Quaternion.Euler(0, 180, 0);
-            Frames(10);
+            Frames(20);
             Assert.Equal(4, MaterialTexture(first).width);
             Assert.Equal(4, MaterialTexture(second).width);
             Assert.Equal(100f, LastReport()[1]);
@@ -118,7 +119,7 @@ namespace Evmevo.Tests
 
             UnityEngine.Object.Destroy(second);
             Log.Clear();
-            Frames(10);
+            Assert.DoesNotContain("Error", Printed(() => Frames(10)));
             Assert.Equal(100f, LastReport()[1]);
 
             Quad(AdChannel(), Vector3.one);
