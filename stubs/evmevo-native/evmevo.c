@@ -418,7 +418,7 @@ int TextureCreateInstance(const char *name, const char *tags, float aspect_ratio
     free_slot->format = texture_format;
     if (texture_format != 0) {
         log_message(LOG_ERROR, "Channel %s: texture format %s is not served, only RGBA8888", name,
-                    texture_format > 0 && texture_format < 7 ? format_names[texture_format] : "unknown");
+                    texture_format > 0 && texture_format < (int)(sizeof format_names / sizeof *format_names) ? format_names[texture_format] : "unknown");
     }
     snprintf(free_slot->name, NAME_SIZE, "%s", name);
     char *data = format("%d", free_slot->id);
