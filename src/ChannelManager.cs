@@ -105,7 +105,7 @@ namespace evmevo
         /// <param name="nativeId">The integer ID representing native resources.</param>
         /// <param name="channelData">The channel class to be provided given a texture.</param>
         /// <param name="requiresTexture">Flag if creating a new texture is required.</param>
-        /// <returns>A proxy object to channel resources.</returns>
+        /// <returns>A proxy object to channel resources, or null when the native side created none (id 0).</returns>
         internal static EvmevoChannelInfo CreateOrGet(int nativeId, EvmevoChannel channelData, bool requiresTexture)
         {
             EvmevoChannelInfo channelRet = GetChannelInfoWithNativeID(nativeId);
@@ -124,7 +124,10 @@ namespace evmevo
                 _runningChannels.Add(channelRet);
             }
 
-            channelRet.useCount++;
+            if (channelRet != null)
+            {
+                channelRet.useCount++;
+            }
 
             return channelRet;
         }

@@ -101,9 +101,9 @@ namespace evmevo
             Camera cam = ActiveCamera;
             if(cam != null)
             {
-                // With one display, index 0 is used whatever targetDisplay says; with several,
-                // targetDisplay indexes Display.displays directly.
-                int camIndex = Display.displays.Length > 1 ? cam.targetDisplay : 0;
+                // With one display, or a targetDisplay that is not connected, index 0 is used;
+                // else targetDisplay indexes Display.displays directly.
+                int camIndex = Display.displays.Length > 1 && cam.targetDisplay < Display.displays.Length ? cam.targetDisplay : 0;
                 Display display = Display.displays[camIndex];
 
                 Vector2 resolution = new Vector2(display.renderingWidth, display.renderingHeight);

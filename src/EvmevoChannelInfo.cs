@@ -267,6 +267,9 @@ namespace evmevo
 						{
 							EvmevoDebug.LogWarning("Got Unity exception while creating native texture: " + e.Message);
 							createdTexture = null;
+							// release the native resource: the texture that Unity creates instead is mapped under its own pointer
+							GL.IssuePluginEvent(RenderUtility.GetNativeDestructorCallback(), EvmevoNative.Evmevo___Texture_NativeRenderer_CreateNative_PrepareTextureDeletionParams(newTextureNatPtr));
+							newTextureNatPtr = System.IntPtr.Zero;
 						}
 					}
 
@@ -483,6 +486,11 @@ namespace evmevo
 							fixed (byte* p = rawTextureData)
 							{
 								updated = EvmevoNative.TextureUpdateData(nativeId, (System.IntPtr)p, bufferWidth, bufferHeight);
+								// the array is a copy of the texture's data: load it back
+								if (updated && hasTexture)
+								{
+									curTexture.LoadRawTextureData((System.IntPtr)p, rawTextureData.Length);
+								}
 							}
 						}
 					}

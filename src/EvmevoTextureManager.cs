@@ -39,7 +39,7 @@ namespace evmevo
             Update();
         }
 
-        //The channel is created at the first frame at which the SDK runs, whenever the game starts it
+        //The channel is created at the first frame at which the SDK runs, whenever the game starts it, and the native side has room for it
         void Update()
         {
             if (_channelInfo == null && EvmevoCore.State != SDKState.Disabled)
@@ -79,6 +79,10 @@ namespace evmevo
                 channel.AllowsImages, channel.AllowsVideos, channel.AllowsInteractive, channel.StaticContent,
                 channel.ForcedWidth, channel.ForcedHeight, (int)channel.TextureFormat);
             EvmevoChannelInfo channelInfo = ChannelManager.CreateOrGet(nativeId, channel, !HasLogoPlacements);
+            if (channelInfo == null)
+            {
+                return;
+            }
             channelInfo.isLogo = HasLogoPlacements;
 
             if (HasLogoPlacements)

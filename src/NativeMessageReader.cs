@@ -71,7 +71,9 @@ namespace evmevo
 
 		public static void UnInitialize()
 		{
-			_queuedEvents.Clear();
+			lock (_queuedEventsLock) {
+				_queuedEvents.Clear();
+			}
 		}
 
 		private static void HandleQueuedEvents() {

@@ -95,6 +95,7 @@ namespace evmevo
                             }
                             ci.ResumePlayback();
                             ci.readyForTextureUpdates = 0;
+                            useTexture = ci.nextTexture;
                         }
 
                         //If still no texture bomb out.
@@ -424,11 +425,12 @@ namespace evmevo
             //Tell unmanaged code what CLASS & FILE EXTENSION types the script supports, so support code can be enabled
             foreach (string ext in _supportedVideoFormats)
             {
-                charPointer = Marshal.StringToHGlobalAnsi("video/" + ext);
+                //the native side takes the extension without its dot, as for images
+                charPointer = Marshal.StringToHGlobalAnsi("video/" + ext.Substring(1));
                 EvmevoNative.InternalDebugging((IntPtr)EvmevoNative.InternalDebugFlags.AddSupportedMimeClass, charPointer);
                 Marshal.FreeHGlobal(charPointer);
 
-                charPointer = Marshal.StringToHGlobalAnsi(ext);
+                charPointer = Marshal.StringToHGlobalAnsi(ext.Substring(1));
                 EvmevoNative.InternalDebugging((IntPtr)EvmevoNative.InternalDebugFlags.AddSupportedFileExt, charPointer);
                 Marshal.FreeHGlobal(charPointer);
             }

@@ -65,10 +65,9 @@ namespace evmevo
                 // extract base and query string
                 try
                 {
-                    string decodedUri = DecodeURL(uri);
-                    index = decodedUri.IndexOf('?');
-                    string baseUri = decodedUri.Substring(0, index);
-                    string[] arguments = decodedUri.Substring(index + 1).Split('&');
+                    // split before decoding, so that encoded '?', '&' and '=' stay in their parts
+                    string baseUri = DecodeURL(uri.Substring(0, index));
+                    string[] arguments = uri.Substring(index + 1).Split('&');
 
                     // arguments to dictionary
                     Dictionary<string, string> argumentDict = ParseArguments(arguments);
@@ -106,25 +105,27 @@ namespace evmevo
             int i = 0;
             int length = url.Length;
             StringBuilder sb = new StringBuilder(url.Length);
+            // percent-encoded bytes, decoded together as UTF-8
+            List<byte> bytes = new List<byte>();
 
             while (i < length)
             {
                 char c = url[i];
-                if (c == '%' && i + 2 < length)
+                int ch = c == '%' && i + 2 < length ? (HexToInt(url[i+1]) << 4) | HexToInt(url[i+2]) : -1;
+                if (ch >= 0)
                 {
-                    int ch = (HexToInt(url[i+1]) << 4) | HexToInt(url[i+2]);
-
-                    // use explicit cast since char is converted to int type
-                    sb.Append((char)ch);
+                    bytes.Add((byte)ch);
                     i += 3;
                 }
                 else
                 {
+                    sb.Append(Encoding.UTF8.GetString(bytes.ToArray()));
+                    bytes.Clear();
                     sb.Append(c);
                     i += 1;
                 }
             }
-            return sb.ToString();
+            return sb.Append(Encoding.UTF8.GetString(bytes.ToArray())).ToString();
         }
         
         private static int HexToInt(char hex)
@@ -153,7 +154,7 @@ namespace evmevo
                 string[] tokens = pair.Split('=');
                 if (tokens.Length >= 1 && tokens.Length <= 2)
                 {
-                    argumentDict.Add(tokens[0], tokens.Length == 2 ? tokens[1] : "");
+                    argumentDict[DecodeURL(tokens[0])] = tokens.Length == 2 ? DecodeURL(tokens[1]) : "";
                 }
             }
             return argumentDict;

@@ -103,6 +103,21 @@ namespace Evmevo.Tests
         }
 
         [Fact]
+        public void ObjectWaitsForItsChannelWhileTheNativeSideCreatesNone()
+        {
+            EvmevoCore.Initialize(Settings());
+            GameObject[] full = Enumerable.Range(0, 64).Select(i => Quad(new EvmevoChannel { ChannelName = "slot" + i }, Vector3.one)).ToArray();
+            Quad(AdChannel(fallback: ""), Vector3.one);
+
+            Assert.DoesNotContain("Error", Printed(() => Frames(2)));
+            Assert.Equal(-1, ChannelId());
+
+            UnityEngine.Object.Destroy(full[0]);
+            Frames();
+            Assert.NotEqual(-1, ChannelId());
+        }
+
+        [Fact]
         public void EveryObjectOnAChannelShowsTheMediaAndIsMeasuredUntilItIsReleased()
         {
             WriteImage("ad.png", 4, 2);

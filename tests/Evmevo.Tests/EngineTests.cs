@@ -48,6 +48,25 @@ namespace Evmevo.Tests
             Assert.Equal(new[] { new Vector2(640, top), new Vector2(right, top), new Vector2(right, bottom), new Vector2(640, bottom) }, EvmevoCamera.GetViewportRectCorners());
         }
 
+        [Fact]
+        public void ViewCornersUseTheFirstDisplayWhenTheTargetOneIsNotConnected()
+        {
+            EvmevoCore.Initialize(Settings());
+            NewCamera("Main").targetDisplay = 3;
+            Display[] connected = Display.displays;
+            Display.displays = new[] { new Display(), new Display { renderingWidth = 640, renderingHeight = 480 } };
+            try
+            {
+                EvmevoCamera.UpdateViewCorners();
+            }
+            finally
+            {
+                Display.displays = connected;
+            }
+
+            Assert.Equal(new Vector2(1280, 720), EvmevoCamera.GetDisplayCorners()[1]);
+        }
+
         [Theory]
         [InlineData(true, true)]
         [InlineData(false, false)]

@@ -16,11 +16,11 @@ namespace Evmevo.Tests
             UriSchemaCallbackManager.RegisterHook("game", data => received.Add(data));
             UriSchemaCallbackManager.RegisterHook("game", data => { });
 
-            EvmevoStandIn_OpenUri("game://chest%20room?item=sword%20of%20fire&count=2&vip");
+            EvmevoStandIn_OpenUri("game://chest%20room%3F?item=sword%20%26%20shield&count=2&vip&sum=1%2B1%3D2&name=caf%C3%A9");
 
             UriHookData hook = Assert.Single(received);
-            Assert.Equal("game://chest room", hook.BaseUri);
-            Assert.Equal(new Dictionary<string, string> { { "item", "sword of fire" }, { "count", "2" }, { "vip", "" } }, hook.Arguments);
+            Assert.Equal("game://chest room?", hook.BaseUri);
+            Assert.Equal(new Dictionary<string, string> { { "item", "sword & shield" }, { "count", "2" }, { "vip", "" }, { "sum", "1+1=2" }, { "name", "caf\u00e9" } }, hook.Arguments);
             Assert.True(Logged("Warning: Schema \"game\" already exists. Callback will not be added."));
         }
 
