@@ -43,7 +43,7 @@ namespace evmevo
 
         public object Clone()
         {
-            return (AppSettings) this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 }

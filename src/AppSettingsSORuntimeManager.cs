@@ -61,7 +61,7 @@ namespace evmevo
                     string selectedAppSettingsName = UnityEngine.Application.isEditor ? _appSettingsSO.AppKeyToLoadInEditor : CurrentRuntimePlatform.Name;
                     string[] definedAppSettings = System.Enum.GetNames(typeof(EvmevoPlatform));
                     int indexOfSelectedAppSettingsName = System.Array.IndexOf(definedAppSettings, selectedAppSettingsName);
-                    bool validAppSettingsSelected = indexOfSelectedAppSettingsName != -1 ? true : false;
+                    bool validAppSettingsSelected = indexOfSelectedAppSettingsName != -1;
 
                     if (validAppSettingsSelected)
                     {

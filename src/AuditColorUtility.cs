@@ -52,7 +52,7 @@ namespace evmevo
                     if (_onTextureAuditColorResult != null)
                     {
                         //this is the registered global callback
-                        _onTextureAuditColorResult((int)playbackToken, (int)tempVec2.x, (int)tempVec2.y, reqs[i].rgba);
+                        _onTextureAuditColorResult(playbackToken, (int)tempVec2.x, (int)tempVec2.y, reqs[i].rgba);
                     }
                 }
             }

@@ -178,7 +178,7 @@ namespace evmevo
         {
             if (channel.FallbackTimer > 0)
             {
-                channel.FallbackTimer -= 1 * Time.deltaTime;
+                channel.FallbackTimer -= Time.deltaTime;
                 if (channel.FallbackTimer <= 0)
                 {
                     // Play fallback

@@ -47,7 +47,7 @@ namespace evmevo
 				}
 				else
 				{
-					var filenameWithoutTags = thisInstance.FallbackClipPath.Split(Char.Parse("?"));
+					var filenameWithoutTags = thisInstance.FallbackClipPath.Split('?');
 					string fullPath;
 					
 					if(filenameWithoutTags.Length > 1)

@@ -12,7 +12,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using System.Runtime;
 
 namespace evmevo
 {
@@ -51,8 +50,8 @@ internal class ModifiedTextureInfo
 		{
 			// Footprint in texels from the fractional size; for example size.x 0.25 on a 512-wide
 			// texture gives 128.
-			int origWidth = (int)((float)lp.size.x * texture.width);
-			int origHeight = (int)((float)lp.size.y * texture.height);
+			int origWidth = (int)(lp.size.x * texture.width);
+			int origHeight = (int)(lp.size.y * texture.height);
 			// A quarter turn lays the placement sideways, so the saved rectangle takes the swapped
 			// dimensions.
 			if (lp.Angle == 90.0f || lp.Angle == 270.0f)
@@ -63,8 +62,8 @@ internal class ModifiedTextureInfo
 			}
 			// Centre the rectangle on the fractional position: with position.x 0.5, width 512 and
 			// footprint 128, (int)(0.5 * 511) - 64 = 191.
-			int xStart = (int)((float)lp.position.x * (texture.width - 1)) - origWidth / 2;
-			int yStart = (int)((float)lp.position.y * (texture.height - 1)) - origHeight / 2;
+			int xStart = (int)(lp.position.x * (texture.width - 1)) - origWidth / 2;
+			int yStart = (int)(lp.position.y * (texture.height - 1)) - origHeight / 2;
 
 			// Widen by one texel on every side, clamped to the texture, leaving a margin around
 			// the footprint for the rounding in the draw loops; continuing the example, xStart
@@ -147,8 +146,8 @@ internal class ModifiedTextureInfo
 					int multY = lp.FlipY() ? -1 : +1;
 					// Unswapped footprint; the 90 and 270 degree paths swap the axes when they
 					// write, not here.
-					int placementWidth = (int)((float)lp.size.x * tex.width);
-					int placementHeight = (int)((float)lp.size.y * tex.height);
+					int placementWidth = (int)(lp.size.x * tex.width);
+					int placementHeight = (int)(lp.size.y * tex.height);
 
 					//detect shrink to fit and calculate blend area
 					float newAR = (float)channelInfo.width / (float)channelInfo.height;
@@ -251,8 +250,8 @@ internal class ModifiedTextureInfo
 		{
 			// Start at the footprint's edge on the side the step moves away from: with a flip,
 			// multX is -1, so the walk starts on the right half and moves left.
-			int xStart = (int)((float)lp.position.x * (tex.width - 1)) - multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.y * (tex.height - 1)) - multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.x * (tex.width - 1)) - multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.y * (tex.height - 1)) - multY * (placementHeight / 2);
 
 			// row and col count through the footprint, while texy and texx follow in texture space
 			// by the step signs; texels outside the texture are skipped, not clamped.
@@ -281,7 +280,7 @@ internal class ModifiedTextureInfo
 								// range. The media texel replaces the texture texel outright,
 								// alpha included, and footprint texels outside the blend area keep
 								// whatever they already hold.
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								tex.SetPixel(texx, texy, c);
 							}
 						}
@@ -293,8 +292,8 @@ internal class ModifiedTextureInfo
 		{
 			// Quarter turn: the position components trade places and every write below swaps texx
 			// and texy, transposing the footprint onto the texture.
-			int xStart = (int)((float)lp.position.y * (tex.width - 1)) - multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.x * (tex.height - 1)) - multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.y * (tex.width - 1)) - multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.x * (tex.height - 1)) - multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy += multY)
 			{
@@ -312,7 +311,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								// Coordinates are swapped on write, so texx selects the texture
 								// row and texy the column.
 								tex.SetPixel(texy, texx, c);
@@ -327,8 +326,8 @@ internal class ModifiedTextureInfo
 			// Half turn: start at the opposite edge (position plus half) and step backwards on
 			// both axes, so the media appears upside down and reversed; a flip sign reverses that
 			// direction again.
-			int xStart = (int)((float)lp.position.x * (tex.width - 1)) + multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.y * (tex.height - 1)) + multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.x * (tex.width - 1)) + multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.y * (tex.height - 1)) + multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy -= multY)
 			{
@@ -344,7 +343,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								tex.SetPixel(texx, texy, c);
 							}
 						}
@@ -356,8 +355,8 @@ internal class ModifiedTextureInfo
 		{
 			// Three-quarter turn: the quarter turn's transpose and bottom-up row reading combined
 			// with the half turn's backward walk.
-			int xStart = (int)((float)lp.position.y * (tex.width - 1)) + multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.x * (tex.height - 1)) + multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.y * (tex.width - 1)) + multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.x * (tex.height - 1)) + multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy -= multY)
 			{
@@ -373,7 +372,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								tex.SetPixel(texy, texx, c);
 							}
 						}
@@ -430,8 +429,8 @@ internal class ModifiedTextureInfo
 		}
 		if (lp.Angle == 0.0)
 		{
-			int xStart = (int)((float)lp.position.x * (tex.width - 1)) - multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.y * (tex.height - 1)) - multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.x * (tex.width - 1)) - multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.y * (tex.height - 1)) - multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy += multY)
 			{
@@ -452,7 +451,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								if (tint)
 								{
 									float luma = 1.0f;
@@ -513,8 +512,8 @@ internal class ModifiedTextureInfo
 		}
 		else if (lp.Angle == 90.0)
 		{
-			int xStart = (int)((float)lp.position.y * (tex.width - 1)) - multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.x * (tex.height - 1)) - multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.y * (tex.width - 1)) - multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.x * (tex.height - 1)) - multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy += multY)
 			{
@@ -533,7 +532,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								if (tint)
 								{
 									float luma = 1.0f;
@@ -577,8 +576,8 @@ internal class ModifiedTextureInfo
 		}
 		else if (lp.Angle == 180.0)
 		{
-			int xStart = (int)((float)lp.position.x * (tex.width - 1)) + multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.y * (tex.height - 1)) + multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.x * (tex.width - 1)) + multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.y * (tex.height - 1)) + multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy -= multY)
 			{
@@ -595,7 +594,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								if (tint)
 								{
 									float luma = 1.0f;
@@ -639,8 +638,8 @@ internal class ModifiedTextureInfo
 		}
 		else if (lp.Angle == 270.0)
 		{
-			int xStart = (int)((float)lp.position.y * (tex.width - 1)) + multX * (placementWidth / 2);
-			int yStart = (int)((float)lp.position.x * (tex.height - 1)) + multY * (placementHeight / 2);
+			int xStart = (int)(lp.position.y * (tex.width - 1)) + multX * (placementWidth / 2);
+			int yStart = (int)(lp.position.x * (tex.height - 1)) + multY * (placementHeight / 2);
 
 			for (int row = 0, texy = yStart; row < placementHeight; row++, texy -= multY)
 			{
@@ -657,7 +656,7 @@ internal class ModifiedTextureInfo
 							if (insideLogo)
 							{
 								int channelColLoc = (col - blendStartX) * channelWidthMinus1 / blendWidthMinus1;
-								Color c = ((Color32*)channelInfo.rawColorBuffer)[channelRowLoc + channelColLoc];
+								Color c = channelInfo.rawColorBuffer[channelRowLoc + channelColLoc];
 								if (tint)
 								{
 									float luma = 1.0f;
