@@ -35,7 +35,7 @@ namespace evmevo
         }
 
         //Match the requests against the texture point being audited. Callbacks get called within.
-        public static void AuditColor(int playbackToken, Vector2 tempVec2, Vector3 p, bool flipX, bool actualFlipY)
+        public static void AuditColor(int playbackToken, Vector2 texel, Vector3 p, bool flipX, bool actualFlipY)
         {
             List<AuditColorRequest> reqs = GetRequests();
 
@@ -52,7 +52,7 @@ namespace evmevo
                     if (_onTextureAuditColorResult != null)
                     {
                         //this is the registered global callback
-                        _onTextureAuditColorResult(playbackToken, (int)tempVec2.x, (int)tempVec2.y, reqs[i].rgba);
+                        _onTextureAuditColorResult(playbackToken, (int)texel.x, (int)texel.y, reqs[i].rgba);
                     }
                 }
             }

@@ -214,20 +214,20 @@ namespace evmevo
 
         static void OnLegacyInterstitialEvent(Message m)
         {
-            int idd;
-            int.TryParse(m.data, out idd);
+            int id;
+            int.TryParse(m.data, out id);
             if (m.subtype == "start")
             {
                 if (_OnChannelInterstitialStart != null)
                 {
-                    _OnChannelInterstitialStart(idd);
+                    _OnChannelInterstitialStart(id);
                 }
             }
             else if (m.subtype == "stop")
             {
                 if (_OnChannelInterstitialEnd != null)
                 {
-                    _OnChannelInterstitialEnd(idd);
+                    _OnChannelInterstitialEnd(id);
                 }
             }
             else

@@ -16,9 +16,9 @@ namespace evmevo
         private static List<EvmevoChannelInfo> _runningChannels = new List<EvmevoChannelInfo>();
 
         /// <summary>
-        /// Gets whether the channel is videoble
+        /// Gets whether the channel is visible
         /// </summary>
-        /// <param name="channelID">Channel id</param>
+        /// <param name="id">Channel id</param>
         /// <returns> Visibility</returns>
         public static bool IsChannelVisible(int id)
         {
@@ -34,7 +34,7 @@ namespace evmevo
         /// <summary>
         /// Gets the name of a channel by id
         /// </summary>
-        /// <param name="channelID">Channel id</param> string to be returned
+        /// <param name="id">Channel id</param>
         /// <returns>Channel name</returns>
         public static string GetChannelNameByID(int id)
         {
@@ -55,7 +55,7 @@ namespace evmevo
         /// <summary>
         /// Returns a channel ID by name
         /// </summary>
-        /// <param name="channelName">Channel name</param>
+        /// <param name="name">Channel name</param>
         /// <returns> Channel ID</returns>
         public static int GetChannelIDByName(string name)
         {
@@ -197,7 +197,7 @@ namespace evmevo
                     channelInfo.channelInfoSetup.IsNew = false;
 
                     NextChannelInfoSetup nextChannelInfoSetup = channelInfo.channelInfoSetup;
-                    bool isImageClass = nextChannelInfoSetup.MediaClass == 0;
+                    bool isImageClass = nextChannelInfoSetup.MediaClass == (int)EvmevoMediaClasses.IMAGE;
                     bool useUnityImageLoader = false;
                     bool useUnityVideoLoader = false;
 
@@ -244,7 +244,7 @@ namespace evmevo
                     bool preloadPixels = false;
 
                     // Manage double pointers to textures based on dimensions:
-                    channelInfo.PrepateNextTextureBuffers(channelInfo.channelInfoSetup, bufferUpdatesRequired, useUnityImageLoader);
+                    channelInfo.PrepareNextTextureBuffers(channelInfo.channelInfoSetup, bufferUpdatesRequired, useUnityImageLoader);
 
                     //Platform dependent texture out of date or not present:
                     if (channelInfo.needCreate)

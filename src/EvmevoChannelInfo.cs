@@ -239,14 +239,14 @@ namespace evmevo
 			rawColorBuffer = (Color32*)rawBufferPtr.ToPointer();
 		}
 
-		private Texture2D CreateTexture(int width, int height, TextureFormat format, out IntPtr newTextureNatPtr, bool doMipmap, int mediaClass, bool NativeGenerate, bool willUseUnityImageLoader)
+		private Texture2D CreateTexture(int width, int height, TextureFormat format, out IntPtr newTextureNatPtr, bool doMipmap, int mediaClass, bool nativeGenerate, bool willUseUnityImageLoader)
 		{
 			Texture2D createdTexture = null;
 			newTextureNatPtr = System.IntPtr.Zero;
 
 			bool createdByEvmevo = false;
 
-			if (NativeGenerate)
+			if (nativeGenerate)
 			{
 				// get a new pair of native texture object, on gl-thread
 				int textureCreateParamsIndex = EvmevoNative.Evmevo___Texture_NativeRenderer_CreateNative_PrepareTextureCreationParams(nativeId, width, height);
@@ -443,7 +443,7 @@ namespace evmevo
 				// copy the native texture pixel back into unity
 				// determine the expected size
 
-				int childSize = 0;
+				int expectedSize = 0;
 
 				switch (PublicData.TextureFormat)
 				{
@@ -451,19 +451,19 @@ namespace evmevo
 					case EvmevoTextureFormat.ETC1:
 					case EvmevoTextureFormat.PVRTC1:
 					case EvmevoTextureFormat.ETC2_RGB:
-						childSize = bufferWidth * bufferHeight / 2;
+						expectedSize = bufferWidth * bufferHeight / 2;
 						break;
 
 					case EvmevoTextureFormat.RGBA8888:
-						childSize = (bufferWidth * bufferHeight * 4);
+						expectedSize = (bufferWidth * bufferHeight * 4);
 						break;
 
 					case EvmevoTextureFormat.RGB565:
-						childSize = (bufferWidth * bufferHeight * 2);
+						expectedSize = (bufferWidth * bufferHeight * 2);
 						break;
 
 					case EvmevoTextureFormat.ASTC:
-						childSize = (bufferWidth * bufferHeight);
+						expectedSize = (bufferWidth * bufferHeight);
 						break;
 				}
 
@@ -472,7 +472,7 @@ namespace evmevo
 					updated = EvmevoNative.TextureUpdateData(nativeId, rawBufferPtr, bufferWidth, bufferHeight);
 					if (updated && hasTexture && curTexture.isReadable)
 					{
-						curTexture.LoadRawTextureData(rawBufferPtr, childSize);
+						curTexture.LoadRawTextureData(rawBufferPtr, expectedSize);
 					}
 				}
 				else
@@ -481,7 +481,7 @@ namespace evmevo
 					{
 						byte[] rawTextureData = curTexture.GetRawTextureData();
 
-						if (rawTextureData.Length >= childSize)
+						if (rawTextureData.Length >= expectedSize)
 						{
 							fixed (byte* p = rawTextureData)
 							{
@@ -511,7 +511,7 @@ namespace evmevo
 			return updated;
 		}
 
-		public unsafe void PrepateNextTextureBuffers(NextChannelInfoSetup ncis, bool requireRawPixels, bool willUseUnityImageLoader)
+		public unsafe void PrepareNextTextureBuffers(NextChannelInfoSetup ncis, bool requireRawPixels, bool willUseUnityImageLoader)
 		{
 			mediaFilename = ncis.Filename;
 
@@ -540,7 +540,7 @@ namespace evmevo
 			}
 			catch (Exception e)
 			{
-				EvmevoDebug.LogError("*** Exception in PrepateNextTextureBuffers: " + e);
+				EvmevoDebug.LogError("*** Exception in PrepareNextTextureBuffers: " + e);
 			}
 		}
 

@@ -63,18 +63,18 @@ namespace evmevo
 		/// These calculations assume a rectangular shaped plane in 3D space facing towards a Perspective Camera
 		/// </summary>
 		/// <returns>The placement angle.</returns>
-		public static float CalculatePlacementAngle(Camera camera_l, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
+		public static float CalculatePlacementAngle(Camera camera, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
 		{
 			float result;
-			var cameraForward = camera_l.transform.forward;
+			var cameraForward = camera.transform.forward;
 			var planeForward = -GetForwardNormalFrom3Points(p0, p1, p3);
 
 			var dotProductAngle = Vector3.Angle(cameraForward, planeForward);
 
-			if (camera_l.orthographic) {
+			if (camera.orthographic) {
 				result = dotProductAngle;
 			} else {
-				var cameraPos = camera_l.transform.position;
+				var cameraPos = camera.transform.position;
 				var planeCenterPos = (p0+p1+p2+p3)/4.0f;
 
 				var oppositeDotAngle = Vector3.Angle(-planeForward, -(planeCenterPos-cameraPos));
@@ -121,14 +121,14 @@ namespace evmevo
 		/// </summary>
 		/// <returns>The screen score.</returns>
 		/// <param name="clockwisePoints">Clockwise points.</param>
-		/// <param name="_screenCorners">_screen corners.</param>
-		public static double CalculateScreenScore(List<Vector2> clockwisePoints, Vector2[] _screenCorners)
+		/// <param name="screenCorners">Screen corners.</param>
+		public static double CalculateScreenScore(List<Vector2> clockwisePoints, Vector2[] screenCorners)
 		{
-			List<Vector2> areaPoints = GetAreaPoints(clockwisePoints, _screenCorners);
+			List<Vector2> areaPoints = GetAreaPoints(clockwisePoints, screenCorners);
 			var visibleArea = CalculatePolygonArea(areaPoints);
 			
-			var width = _screenCorners[1].x - _screenCorners[0].x;
-			var height = _screenCorners[1].y - _screenCorners[2].y;
+			var width = screenCorners[1].x - screenCorners[0].x;
+			var height = screenCorners[1].y - screenCorners[2].y;
 			
 			var areaScreen = width * height;
 			
@@ -142,15 +142,15 @@ namespace evmevo
 		/// </summary>
 		/// <returns>The area points.</returns>
 		/// <param name="placementCorners">Placement corners.</param>
-		/// <param name="_screenCorners">_screen corners.</param>
-		private static List<Vector2> GetAreaPoints(List<Vector2> placementCorners, Vector2[] _screenCorners)
+		/// <param name="screenCorners">Screen corners.</param>
+		private static List<Vector2> GetAreaPoints(List<Vector2> placementCorners, Vector2[] screenCorners)
 		{
 			_inputList.Clear();
 			_outputList.Clear();
 			
 			_outputList.AddRange(placementCorners);
 			
-			for (var i = 0 ; i < _screenCorners.Length; i++)
+			for (var i = 0 ; i < screenCorners.Length; i++)
 			{
 				_inputList.Clear();
 				
@@ -162,8 +162,8 @@ namespace evmevo
 					break;
 				}
 				
-				var vertex0 = _screenCorners[i];
-				var vertex1 = _screenCorners[(i+1)%_screenCorners.Length];
+				var vertex0 = screenCorners[i];
+				var vertex1 = screenCorners[(i+1)%screenCorners.Length];
 				
 				var startVertex = _inputList[_inputList.Count - 1];
 				
@@ -396,7 +396,7 @@ namespace evmevo
 			var u = planeCorners[1] - planeCorners[0];
 			var v = planeCorners[3] - planeCorners[0];
 			
-			var material = new Vector3[_raycastScanWidth * _raycastScanHeight];
+			var points = new Vector3[_raycastScanWidth * _raycastScanHeight];
 			
 			for (int j =0; j < _raycastScanHeight; j++)
 			{
@@ -406,12 +406,12 @@ namespace evmevo
 					var s = (i+0.5f)/ _raycastScanWidth;
 					
 					var result = (u * s)  + planeCorners[0] + v * t;
-					material[counter] = result;
+					points[counter] = result;
 					counter++;
 				}
 			}
 			
-			return material;
+			return points;
 		}
 
 		/// <summary>

@@ -24,19 +24,19 @@ namespace evmevo
             evmevoShaderMaterial.SetInt("_ShouldFlipY", (flipY ? 1 : 0));
         }
 
-        //Detect Horizontal flip in anzushader.
+        //Detect Horizontal flip in evmevo shader.
         public static int DetectShaderFlipX(Material evmevoShaderMaterial)
         {
             return evmevoShaderMaterial.GetInt("_ShouldFlipX");
         }
 
-        //Detect Vertical flip in anzushader.
+        //Detect Vertical flip in evmevo shader.
         public static int DetectShaderFlipY(Material evmevoShaderMaterial)
         {
             return evmevoShaderMaterial.GetInt("_ShouldFlipY");
         }
 
-        //Check if material is _aEvmevoShaderMaterial. (very basic check)
+        //Check if material is an evmevo shader material. (very basic check)
         public static bool DetectEvmevoShaderMaterial(Material material)
         {
             bool isSame = false;
@@ -57,8 +57,8 @@ namespace evmevo
             int mediaClass,
             Material evmevoShaderMaterial)
         {
-            string shaderType_tag_value = mat.GetTag("EvmevoShaderType", false);
-            bool hasEvmevoShaderTag = !string.IsNullOrEmpty(shaderType_tag_value);
+            string shaderTypeTag = mat.GetTag("EvmevoShaderType", false);
+            bool hasEvmevoShaderTag = !string.IsNullOrEmpty(shaderTypeTag);
 
             if (hasEvmevoShaderTag)
             {
@@ -72,7 +72,7 @@ namespace evmevo
                 }
             }
 
-            // anzushader - use switch RB
+            // evmevo shader - use switch RB
             evmevoShaderMaterial.SetInt("_ShouldSwitchRB", shouldSwitchRB);
 
             // set visible normalized width.

@@ -82,7 +82,7 @@ namespace evmevo
                             // dont need init the image (as no known way to tell if it needs to be called) but need create.
                             bool cleanUpRawPixels = false;
 
-                            ci.PrepateNextTextureBuffers(cis, false, true);
+                            ci.PrepareNextTextureBuffers(cis, false, true);
 
                             if (ci.needCreate)
                             {
@@ -138,7 +138,7 @@ namespace evmevo
                     bool mustCleanUpForTextures = false;
 
                     //Indicate if the actual texture buffers are to be used. For non media creative. For logos. to be used only when buffers are requested or when the aspect ratio is different (for non logo) to get around the looping loading issue.
-                    ci.PrepateNextTextureBuffers(cis, isLogo, true);
+                    ci.PrepareNextTextureBuffers(cis, isLogo, true);
 
                     if (ci.needCreate)
                     {
@@ -203,7 +203,7 @@ namespace evmevo
             bool isLogo = channelInfo.isLogo || !cis.DecoderHasBuffers;
 
             //Indicate if the actual texture buffers are to be used. For non media creative. For logos. to be used only when buffers are requested or when the aspect ratio is different (for non logo) to get around the looping loading issue.
-            channelInfo.PrepateNextTextureBuffers(cis, isLogo, true);
+            channelInfo.PrepareNextTextureBuffers(cis, isLogo, true);
 
             if (channelInfo.needCreate)
             {
@@ -357,13 +357,13 @@ namespace evmevo
             };
 
             int size = Marshal.SizeOf(progress);
-            IntPtr activeTexData = Marshal.AllocHGlobal(size);
+            IntPtr progressPtr = Marshal.AllocHGlobal(size);
 
-            Marshal.StructureToPtr(progress, activeTexData, true);
-            EvmevoNative.InternalDebugging((IntPtr)EvmevoNative.InternalDebugFlags.SetVideoPlayProgress, activeTexData);
+            Marshal.StructureToPtr(progress, progressPtr, true);
+            EvmevoNative.InternalDebugging((IntPtr)EvmevoNative.InternalDebugFlags.SetVideoPlayProgress, progressPtr);
 
-            Marshal.FreeHGlobal(activeTexData);
-            activeTexData = IntPtr.Zero;
+            Marshal.FreeHGlobal(progressPtr);
+            progressPtr = IntPtr.Zero;
         }
 
         //Destroy Video Player & Video Render Texture objects
